@@ -1,0 +1,150 @@
+using System;
+using System.Text;
+using System.Collections.Generic;
+using System.Management;
+using System.Linq;
+using Utils = UpdaterTool.Utils;
+using Win32 = Microsoft.Win32;
+
+namespace UpdaterTool
+{
+    /// <summary>
+    /// Static helpers that read OS details and the installed-program list from the uninstall
+    /// registry keys, for building system reports.
+    /// </summary>
+    public static class SystemInfoUtils
+    {
+        public static string GetOsVersion ()
+        {
+            return Environment.OSVersion.VersionString;
+        }
+
+        /// <summary>
+        /// One display name per line; entries with an empty name are skipped, so the result holds
+        /// no blank lines and is empty when nothing is found.
+        /// </summary>
+        public static string GetStringOfInstalledApps()
+        {
+            StringBuilder sb = new StringBuilder();
+            List<ApplicationDetail> list = GetListOfInstalledApps();
+
+            foreach (ApplicationDetail appDetail in list)
+            {
+                if (!String.IsNullOrEmpty(appDetail.Name))
+                {
+                    sb.Append(appDetail.Name).Append(Environment.NewLine);
+                }
+            }
+
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Reads the 64-bit view first on a 64-bit OS, then machine-wide, then per-user entries, so
+        /// earlier keys win a slot before duplicates are merged.
+        /// </summary>
+        public static List<ApplicationDetail> GetListOfInstalledApps()
+        {
+            List<ApplicationDetail> list = new List<ApplicationDetail>();
+            Win32.RegistryKey regKeyLocalMachine = 
+                Win32.Registry.LocalMachine.OpenSubKey(Utils.Win32RegistryString);
+            Win32.RegistryKey regKeyCurrentUser =
+                Win32.Registry.CurrentUser.OpenSubKey(Utils.Win32RegistryString);
+            Win32.RegistryKey regKeyLocalMachine64Bit =
+                Win32.Registry.LocalMachine.OpenSubKey(Utils.Win64RegistryString);
+
+            
+
+            // A key that failed to open is null here and throws inside GetApplicationDetail; the
+            // catch returns whatever was gathered so far without merging duplicates.
+            try
+            {
+                if (SystemCheck.Is64BitOperatingSystem)
+                {
+                    GetApplicationDetail(list, regKeyLocalMachine64Bit);
+                    GetApplicationDetail(list, regKeyLocalMachine);
+                    GetApplicationDetail(list, regKeyCurrentUser);
+                }
+                else
+                {
+                    GetApplicationDetail(list, regKeyLocalMachine);
+                    GetApplicationDetail(list, regKeyCurrentUser);
+                }
+            }
+            catch (Exception) //Unhandled NULLREFERENCEEXCEPTION, hacky way of doing this
+            {
+                return list;
+            }
+
+            return RemoveDuplicates(list);
+        }
+
+        /// <summary>
+        /// Groups by the name with digits stripped, so "Tool 2" and "Tool 3" collapse into one
+        /// entry whose Name is the stripped key. The kept Version is the string maximum of the
+        /// normalised versions, so "9.0" outranks "10.0"; unparsable versions count as empty.
+        /// </summary>
+        static List<ApplicationDetail> RemoveDuplicates(List<ApplicationDetail> appDetailList)
+        {
+            return appDetailList.GroupBy(x => Utils.RemoveNumbers(x.Name)).Select
+                (x => new ApplicationDetail { Name = x.Key, Version = x.Max(version =>
+                            {
+                                try
+                                {
+                                    return new Version(version.Version).ToString();
+                                }
+                                catch(Exception)
+                                {
+                                    return string.Empty;
+                                }
+                                
+                            }).ToString(), VersionMajor = string.Empty, VersionMinor = string.Empty })
+                    .ToList();
+
+        }
+
+        /// <summary>
+        /// Adds one entry per subkey, with empty strings for missing values. The Contains check
+        /// depends on ApplicationDetail equality; with reference equality every new entry is added.
+        /// </summary>
+        private static void GetApplicationDetail(List<ApplicationDetail> list, Win32.RegistryKey key)
+        {
+            String[] name = key.GetSubKeyNames();
+
+            foreach (String keyName in name)
+            {
+                Win32.RegistryKey tmp = key.OpenSubKey(keyName);
+                ApplicationDetail appDetail = new ApplicationDetail();
+                appDetail.Name = tmp.GetValue("DisplayName") != null ? tmp.GetValue("DisplayName").ToString() : string.Empty;
+                appDetail.Version = tmp.GetValue("DisplayVersion") != null ? tmp.GetValue("DisplayVersion").ToString() : string.Empty;
+                appDetail.VersionMajor = tmp.GetValue("VersionMajor") != null ? tmp.GetValue("VersionMajor").ToString() : string.Empty;
+                appDetail.VersionMinor = tmp.GetValue("VersionMinor") != null ? tmp.GetValue("VersionMinor").ToString() : string.Empty;
+
+                bool result = appDetail.Name.Contains("Framework");
+
+                if (!list.Contains(appDetail))
+                {
+                    list.Add(appDetail);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Semicolon-terminated lines of app version, local time and OS flags, for inclusion in
+        /// reports.
+        /// </summary>
+        internal static string GetSystemInfoString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("Installed app version is: ").
+                Append(System.Windows.Forms.Application.ProductVersion.ToString()).AppendLine("; ");
+            sb.Append("User DateTime is: ").Append(DateTime.Now.ToString()).AppendLine("; ");
+            sb.Append("Is 64bit OS: ").
+                Append(Convert.ToString(SystemCheck.Is64BitOperatingSystem)).AppendLine("; ");
+            sb.Append("Is Vista or higher: ").
+                Append(Convert.ToString(SystemCheck.IsOSVistaOrHigher())).AppendLine("; ");
+
+            return sb.ToString();
+        }
+    }
+}
