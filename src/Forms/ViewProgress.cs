@@ -5,7 +5,6 @@ using UpdaterTool.Forms;
 using UpdaterTool.Properties;
 using System.Management;
 using System.Threading.Tasks;
-using UpdaterTool.Msi;
 using System.Drawing;
 
 namespace UpdaterTool.Forms
