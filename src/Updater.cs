@@ -424,12 +424,12 @@ namespace UpdaterTool
 
         public void OnPurchase(object sender, EventArgs e)
         {
-            Process.Start(UpdaterTool.Utils.RenewalLink);
+            UpdaterTool.Utils.OpenWithSystemViewer(UpdaterTool.Utils.RenewalLink);
         }
 
         public void OnRenew(object sender, EventArgs e)
         {
-            Process.Start(UpdaterTool.Utils.RenewalLink);
+            UpdaterTool.Utils.OpenWithSystemViewer(UpdaterTool.Utils.RenewalLink);
         }
 
         public void OnPopLogin(object sender, EventArgs e)
@@ -455,7 +455,7 @@ namespace UpdaterTool
         {
             if (BalloonTip.BalType == BalloonTip.BalloonType.Expiration)
             {
-                Process.Start(UpdaterTool.Utils.RenewalLink);
+                UpdaterTool.Utils.OpenWithSystemViewer(UpdaterTool.Utils.RenewalLink);
                 //Reset to notification type to prevent browser on each click
                 BalloonTip.BalType = BalloonTip.BalloonType.Notification;
             }
