@@ -956,6 +956,7 @@ namespace UpdaterTool
         private static Dictionary<AvailableApplicationJSONResult, ApplicationDetail> MatchAppsInstalledWithAvailable()
         {
             var appMatched = new Dictionary<AvailableApplicationJSONResult, ApplicationDetail>();
+            listAppVersionInfo.Clear(); // holds the programs of this check only
             var installedApps = SystemInfoUtils.GetListOfInstalledApps();
             
             foreach (var app in AvailableApplicationJSON.GetAvailableApps())
@@ -1105,7 +1106,7 @@ namespace UpdaterTool
 
         public static void CallSoftwareCount()
         {
-            string webRequest = "https://www.updates-service.example/updater/api/softwareCounter?";
+            string webRequest = GetServerURI + "?";
             AuthJSON aut = new AuthJSON();
             aut.username = Storage.GetStorageKey(Storage.ElementSelect.Username);
             aut.pk = HardwareID.GetID();
