@@ -18,7 +18,9 @@ namespace UpdaterTool
             {
                 checker.RebuildStorage();
             }
-            Application.Run(new Updater());
+            // Off the taskbar before the window exists: Mono recreates the window when this changes
+            // later, in OnLoad, and then loads the form twice and loses its window handle.
+            Application.Run(new Updater { ShowInTaskbar = false });
         }
     }
 }
