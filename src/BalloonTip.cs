@@ -30,7 +30,9 @@ namespace UpdaterTool
             Utils.RunOnMainForm(delegate
             {
                 BalType = balloonType;
-                main.IconTray.ShowBalloonTip(BalloonTipTimerInMiliseconds, Resources.APP_NAME, text, ToolTipIcon.Info);
+                main.IconTray.BalloonTipTitle = Resources.APP_NAME;
+                main.IconTray.BalloonTipText = text;
+                main.IconTray.ShowBalloonTip(BalloonTipTimerInMiliseconds);
             });
         }
     }
