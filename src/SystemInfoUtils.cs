@@ -119,6 +119,7 @@ namespace UpdaterTool
                 appDetail.Version = tmp.GetValue("DisplayVersion") != null ? tmp.GetValue("DisplayVersion").ToString() : string.Empty;
                 appDetail.VersionMajor = tmp.GetValue("VersionMajor") != null ? tmp.GetValue("VersionMajor").ToString() : string.Empty;
                 appDetail.VersionMinor = tmp.GetValue("VersionMinor") != null ? tmp.GetValue("VersionMinor").ToString() : string.Empty;
+                tmp.Close(); // an open key keeps its old values cached: an installer's change would go unseen
 
                 bool result = appDetail.Name.Contains("Framework");
 
