@@ -113,7 +113,7 @@ namespace UpdaterTool.Forms
             SuspendLayout();
             lblUsername.Location = new Point(12, 15);
             lblUsername.Name = "lblUsername";
-            lblUsername.Size = new Size(82, 13);
+            lblUsername.Size = new Size(82, 20);
             lblUsername.Text = Resources.LOGIN_USERNAME;
             txtUsername.Location = new Point(100, 12);
             txtUsername.Name = "txtUsername";
@@ -121,7 +121,7 @@ namespace UpdaterTool.Forms
             txtUsername.TabIndex = 0;
             lblPassword.Location = new Point(12, 41);
             lblPassword.Name = "lblPassword";
-            lblPassword.Size = new Size(82, 13);
+            lblPassword.Size = new Size(82, 20);
             lblPassword.Text = Resources.LOGIN_PASSWORD;
             txtPassword.Location = new Point(100, 38);
             txtPassword.Name = "txtPassword";

@@ -40,7 +40,7 @@ namespace UpdaterTool.Forms
             lblMessage.Size = new Size(360, 60);
             lnkUrl.Location = new Point(12, 80);
             lnkUrl.Name = "lnkUrl";
-            lnkUrl.Size = new Size(360, 15);
+            lnkUrl.Size = new Size(360, 20);
             lnkUrl.TabIndex = 0;
             lnkUrl.LinkClicked += lnkUrl_LinkClicked;
             ClientSize = new Size(384, 107);

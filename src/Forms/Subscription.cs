@@ -46,13 +46,13 @@ namespace UpdaterTool.Forms
             SuspendLayout();
             lblUser.Location = new Point(12, 12);
             lblUser.Name = "lblUser";
-            lblUser.Size = new Size(260, 15);
+            lblUser.Size = new Size(260, 20);
             lblStatus.Location = new Point(12, 32);
             lblStatus.Name = "lblStatus";
-            lblStatus.Size = new Size(260, 15);
+            lblStatus.Size = new Size(260, 20);
             lblEndDate.Location = new Point(12, 52);
             lblEndDate.Name = "lblEndDate";
-            lblEndDate.Size = new Size(260, 15);
+            lblEndDate.Size = new Size(260, 20);
             btnRenew.Location = new Point(197, 75);
             btnRenew.Name = "btnRenew";
             btnRenew.Size = new Size(75, 23);
