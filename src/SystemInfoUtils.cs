@@ -40,8 +40,8 @@ namespace UpdaterTool
         }
 
         /// <summary>
-        /// Reads the 64-bit view first on a 64-bit OS, then machine-wide, then per-user entries, so
-        /// earlier keys win a slot before duplicates are merged.
+        /// Reads the 64-bit view first on a 64-bit OS, then machine-wide, then per-user entries; a
+        /// program listed in several keys is merged into one entry with its highest version.
         /// </summary>
         public static List<ApplicationDetail> GetListOfInstalledApps()
         {
@@ -81,8 +81,8 @@ namespace UpdaterTool
 
         /// <summary>
         /// Groups by the name with digits stripped, so "Tool 2" and "Tool 3" collapse into one
-        /// entry whose Name is the stripped key. The kept Version is the string maximum of the
-        /// normalised versions, so "9.0" outranks "10.0"; unparsable versions count as empty.
+        /// entry whose Name is the stripped key. The kept Version is the highest of the normalised
+        /// versions by number, so "10.0" outranks "9.0"; unparsable versions count as empty.
         /// </summary>
         static List<ApplicationDetail> RemoveDuplicates(List<ApplicationDetail> appDetailList)
         {
@@ -91,21 +91,21 @@ namespace UpdaterTool
                             {
                                 try
                                 {
-                                    return new Version(version.Version).ToString();
+                                    return new Version(version.Version);
                                 }
                                 catch(Exception)
                                 {
-                                    return string.Empty;
+                                    return null;
                                 }
                                 
-                            }).ToString(), VersionMajor = string.Empty, VersionMinor = string.Empty })
+                            })?.ToString() ?? string.Empty, VersionMajor = string.Empty, VersionMinor = string.Empty })
                     .ToList();
 
         }
 
         /// <summary>
-        /// Adds one entry per subkey, with empty strings for missing values. The Contains check
-        /// depends on ApplicationDetail equality; with reference equality every new entry is added.
+        /// Adds one entry per subkey, with empty strings for missing values; RemoveDuplicates merges
+        /// the entries of one name.
         /// </summary>
         private static void GetApplicationDetail(List<ApplicationDetail> list, Win32.RegistryKey key)
         {
@@ -123,10 +123,7 @@ namespace UpdaterTool
 
                 bool result = appDetail.Name.Contains("Framework");
 
-                if (!list.Contains(appDetail))
-                {
-                    list.Add(appDetail);
-                }
+                list.Add(appDetail);
             }
         }
 

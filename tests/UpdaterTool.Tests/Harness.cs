@@ -165,6 +165,7 @@ namespace UpdaterTool.Tests
             File.Delete(OpenedLog);
             File.Copy(Path.Combine(StandIn.Root, "stubs", "data", "version.json"), Path.Combine(StandIn.Data, "version.json"), true);
             Registry.LocalMachine.DeleteSubKeyTree(Utils.Win32RegistryString, false);
+            Registry.LocalMachine.DeleteSubKeyTree(Utils.Win64RegistryString, false);
             Registry.LocalMachine.CreateSubKey(Utils.Win32RegistryString).Close();
             Registry.LocalMachine.CreateSubKey(Utils.Win64RegistryString).Close();
             Registry.CurrentUser.CreateSubKey(Utils.Win32RegistryString).Close();
@@ -190,9 +191,9 @@ namespace UpdaterTool.Tests
             });
         }
 
-        protected static void Seed(string name, string version)
+        protected static void Seed(string name, string version, string uninstallKey = Utils.Win32RegistryString)
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Utils.Win32RegistryString + @"\" + name))
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(uninstallKey + @"\" + name))
             {
                 key.SetValue("DisplayName", name);
                 key.SetValue("DisplayVersion", version);

@@ -42,13 +42,14 @@ namespace UpdaterTool.Tests
         public void InstalledProgramsAreReadFromUninstallKeysAndMergedByName()
         {
             Seed("AlphaEdit", "1.0.0");
-            Seed("Tool 2", "9.0");
-            Seed("Tool 3", "10.0");
+            Seed("Tool 2", "9.0", Utils.Win64RegistryString); // read first on a 64-bit system
+            Seed("Tool 2", "10.0");
+            Seed("Tool 3", "9.5");
 
             List<ApplicationDetail> installed = SystemInfoUtils.GetListOfInstalledApps();
 
             Assert.Equal(new[] { "AlphaEdit", "Tool " }, installed.Select(a => a.Name).OrderBy(n => n));
-            Assert.Equal("9.0", installed.Single(a => a.Name == "Tool ").Version);
+            Assert.Equal("10.0", installed.Single(a => a.Name == "Tool ").Version);
             Assert.Equal(new[] { "", "AlphaEdit", "Tool " }, SystemInfoUtils.GetStringOfInstalledApps().Split('\n').OrderBy(n => n));
             Assert.Contains("Is 64bit OS: True; ", SystemInfoUtils.GetSystemInfoString());
         }
