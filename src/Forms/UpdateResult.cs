@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using UpdaterTool.Properties;
@@ -12,25 +12,19 @@ namespace UpdaterTool.Forms
         public ListView LvResults { get { return lvResults; } }
 
         /// <summary>
-        /// A row is marked updated, in bold, when the server version is newer than the local one
-        /// or when the two cannot be compared.
+        /// A row is marked updated, in bold, when this check installed it: the version now in the
+        /// Uninstall keys, matched by name as the check matches it, is no longer the one read before.
         /// </summary>
         public UpdateResult()
         {
             InitializeComponent();
             Icon = IconManager.GetIconFromResource(Resources.ICON_default);
             Font bold = new Font(lvResults.Font, FontStyle.Bold);
+            List<ApplicationDetail> installed = SystemInfoUtils.GetListOfInstalledApps();
             foreach (AppVersionInfo info in UpdatesManager.listAppVersionInfo.ToArray())
             {
-                bool updated;
-                try
-                {
-                    updated = Utils.CompareVersions(info.ServerVersion, info.LocalVersion) > 0;
-                }
-                catch (ArgumentException)
-                {
-                    updated = true;
-                }
+                ApplicationDetail now = installed.Find(i => Utils.RemoveNumbers(i.Name).ToLower().Contains(Utils.RemoveNumbers(info.Name).ToLower()));
+                bool updated = now != null && now.Version != info.LocalVersion;
                 ListViewItem item = new ListViewItem(new[] { info.Name, info.LocalVersion, info.ServerVersion, updated ? Resources.UPDATERESULT_UPDATED : string.Empty });
                 if (updated)
                 {

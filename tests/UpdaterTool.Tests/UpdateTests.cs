@@ -127,9 +127,10 @@ namespace UpdaterTool.Tests
 
             CheckForUpdates(main);
 
-            Gui.WaitFor(() => Gui.Form<UpdateResult>());
+            UpdateResult result = Gui.WaitFor(() => Gui.Form<UpdateResult>());
             Assert.Equal("3.5.0", Installed("BetaPlayer"));
             Assert.Equal("1.0.0", Installed("AlphaEdit"));
+            Assert.Equal(new[] { "AlphaEdit", string.Empty }, Gui.Run(() => new[] { result.LvResults.Items[0].Text, result.LvResults.Items[0].SubItems[3].Text }));
         }
 
         [Fact]
