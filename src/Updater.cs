@@ -38,6 +38,7 @@ namespace UpdaterTool
             _iconTray.BalloonTipClosed += new EventHandler(_iconTray_BalloonTipClosed);
             _iconTray.BalloonTipClicked += new EventHandler(_iconTray_BalloonTipClicked);
             _iconTray.MouseMove += new MouseEventHandler(_iconTray_MouseMove);
+            Shown += (sender, e) => Hide(); // a form run by Application.Run is shown after its Load, where it hides itself
             _menuTray = new ContextMenu();
             _menuTray.MenuItems.Add(Properties.Resources.TRAYICON_MENU_LASTSCAN, new EventHandler(OnLastScan));
             _menuTray.MenuItems.Add(Properties.Resources.TRAYICON_MENU_VIEWPROGRESS, new EventHandler(OnViewProgress));
