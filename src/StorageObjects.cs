@@ -14,7 +14,7 @@ namespace UpdaterTool
         public List<StorageAttribute> Attributes { get; set; }
         public List<StorageSequence> StorageSequences { get; set; }
 
-        public StorageElement(string name, XmlDocument xDoc)
+        public StorageElement(string name, XmlNode xDoc)
         {
             Name = name;
             Attributes = new List<StorageAttribute>();
@@ -27,11 +27,12 @@ namespace UpdaterTool
             List<StorageElement> lstStorageElements = new List<StorageElement>();
             // Throws if the document has no UpdaterTool node, since SelectSingleNode returns null.
             XmlNodeList childNodes = xDocStorage.SelectSingleNode("//UpdaterTool").ChildNodes;
-            foreach (XmlNode storageElement in childNodes)
+            // Comments and text between the elements are not storage elements.
+            foreach (XmlNode storageElement in childNodes.OfType<XmlElement>())
             {
-                // Sequences are looked up by name in the whole document, so two children with the
-                // same name resolve to the first match.
-                var tmpStorageElement = new StorageElement(storageElement.Name, xDocStorage);
+                // Sequences are looked up from the element itself, which comes first in its own
+                // descendant-or-self axis, so another element of the same name is not taken for it.
+                var tmpStorageElement = new StorageElement(storageElement.Name, storageElement);
                 foreach (XmlAttribute attr in storageElement.Attributes)
                 {
                     var tmpAttribute = new StorageAttribute();
@@ -58,27 +59,22 @@ namespace UpdaterTool
         public List<StorageAttribute> Attributes { get; set; }
         public List<SequenceElement> SequenceElements { get; set; }
 
-        public StorageSequence(string name, XmlDocument xDoc)
+        public StorageSequence(string name, XmlNode xDoc)
         {
             Name = name;
             Attributes = new List<StorageAttribute>();
             SequenceElements = SequenceElement.GetSequenceElements(name, xDoc);
         }
 
-        internal static List<StorageSequence> GetStorageSequences(string name, XmlDocument xDoc)
+        internal static List<StorageSequence> GetStorageSequences(string name, XmlNode xDoc)
         {
             List<StorageSequence> lstStorageSequences = new List<StorageSequence>();
-            // The node is found again by name instead of being passed in, so duplicate names all
-            // map to the first matching node.
             XmlNode currentStorageElementNode = xDoc.SelectSingleNode(Storage.HealedXmlNodeName(name)); // search for the current child node from xDoc
-            // Throws if the name does not resolve to a node.
             if (currentStorageElementNode.ChildNodes.Count > 0) // if the element contains sequences
             {
-                foreach (XmlNode storageSequence in currentStorageElementNode.ChildNodes)// for each sequence
+                foreach (XmlNode storageSequence in currentStorageElementNode.ChildNodes.OfType<XmlElement>())// for each sequence; text and comments are none
                 {
-                    // Text or comment children are also turned into sequences; their Attributes is
-                    // null, and enumerating it throws.
-                    var tmpStorageSequence = new StorageSequence(storageSequence.Name, xDoc);
+                    var tmpStorageSequence = new StorageSequence(storageSequence.Name, storageSequence);
                     foreach (XmlAttribute attr in storageSequence.Attributes)
                     {
                         var tmpAttribute = new StorageAttribute();
@@ -107,15 +103,14 @@ namespace UpdaterTool
             Attributes = new List<StorageAttribute>();
         }
 
-        internal static List<SequenceElement> GetSequenceElements(string name, XmlDocument xDoc)
+        internal static List<SequenceElement> GetSequenceElements(string name, XmlNode xDoc)
         {
             List<SequenceElement> lstSequenceElements = new List<SequenceElement>();
-            // Same name-based lookup as for sequences, with the same first-match rule for repeated
-            // names.
+            // Same lookup from the sequence node itself as for sequences.
             XmlNode currentStorageSequenceNode = xDoc.SelectSingleNode(Storage.HealedXmlNodeName(name)); // search for the current sequence node from xDoc
             if (currentStorageSequenceNode.ChildNodes.Count > 0) // if the element contains sequences elements
             {
-                foreach (XmlNode sequenceElement in currentStorageSequenceNode.ChildNodes)// for each sequence element
+                foreach (XmlNode sequenceElement in currentStorageSequenceNode.ChildNodes.OfType<XmlElement>())// for each sequence element; text and comments are none
                 {
                     var tmpSequenceElement = new SequenceElement(sequenceElement.Name);
                     foreach (XmlAttribute attr in sequenceElement.Attributes)

@@ -52,15 +52,19 @@ namespace UpdaterTool.Tests
             StandIn.Start();
         }
 
-        [Fact]
-        public void OldStorageIsRebuiltKeepingUserAndMonitoredFlags()
+        [Theory]
+        [InlineData("", "", "")]
+        [InlineData("<!-- old -->", "<!-- kept by hand -->", "notes")]
+        [InlineData("", "", "<RememberedApplication ApplicationName=\"GammaZip\" Monitored=\"False\" />")]
+        [InlineData("", "<Applications><RememberedApplications /></Applications>", "")] // names repeated in another element
+        public void OldStorageIsRebuiltKeepingUserAndMonitoredFlags(string inRoot, string inUser, string inApplications)
         {
             Seed("AlphaEdit", "1.0.0");
             Seed("BetaPlayer", "3.0.0");
             Directory.CreateDirectory(Path.GetDirectoryName(Storage.GetStoragePathAndFile()));
             File.WriteAllText(Storage.GetStoragePathAndFile(),
-                "<UpdaterTool><StorageVersion Version=\"0.9\" /><User Username=\"ann\" Password=\"pw\" TrialStartDate=\"2026-12-01\" />" +
-                "<Applications><RememberedApplications><RememberedApplication ApplicationName=\"AlphaEdit\" Bits=\"64\" Monitored=\"False\" />" +
+                "<UpdaterTool>" + inRoot + "<StorageVersion Version=\"0.9\" /><User Username=\"ann\" Password=\"pw\" TrialStartDate=\"2026-12-01\">" + inUser + "</User>" +
+                "<Applications><RememberedApplications>" + inApplications + "<RememberedApplication ApplicationName=\"AlphaEdit\" Bits=\"64\" Monitored=\"False\" />" +
                 "</RememberedApplications></Applications></UpdaterTool>");
             StorageIntegrityChecker checker = new StorageIntegrityChecker();
 
