@@ -168,7 +168,14 @@ namespace UpdaterTool
             UpdateResultForm = new UpdateResult();
             CancelTokenSource = new CancellationTokenSource();
             RunningTask = Task.Factory.StartNew(() => this.DownloadAndInstallFiles(), CancelTokenSource.Token);
-            RunningTask.ContinueWith((_) => this.WorkComplete(), CancelTokenSource.Token);
+            RunningTask.ContinueWith((task) =>
+            {
+                if (task.IsFaulted) // an error that ended the updates counts as a failed one
+                {
+                    LogFailTask(task.Exception.GetBaseException().Message);
+                }
+                this.WorkComplete();
+            }, CancelTokenSource.Token);
         }
         /// <summary>
         /// download and install the files and when complete, do the end-up tasks.
@@ -263,10 +270,17 @@ namespace UpdaterTool
             var pathOrFilename = (!useSafePath) ? GetFileFromUri(sourceURI) : string.Empty;
             if (!useSafePath)
             {
-                webClient.DownloadFile(sourceURI, pathOrFilename);
+                try
+                {
+                    webClient.DownloadFile(sourceURI, pathOrFilename);
+                }
+                catch (WebException) // an unreachable alternative link falls back to the server path
+                {
+                    return string.Empty;
+                }
                 return (FileHasDownloadedProperly(pathOrFilename)) ? pathOrFilename : string.Empty;
             }
-            var path = HealPath(sourceURI.PathAndQuery);
+            var path = sourceURI.AbsoluteUri; // already healed: healing again would encode the name twice
             using (var strm = webClient.OpenRead(path))
             {
                 if (!HasValidResponseHeaders(webClient.ResponseHeaders))
@@ -295,7 +309,7 @@ namespace UpdaterTool
         private void ManageDownloadingByExtractingContentDisposition(string path, Stream strm, WebClient webClient, Uri uri, AvailableApplicationJSONResult app, string fileName)
         {
             strm.ReadTimeout = Convert.ToInt32(TimeUtils.GetMiliseconds(10, TimeUtils.TimeSelect.Seconds)); // set a 10 seconds timeout to the stream
-            int length = GetFileLength(webClient.ResponseHeaders);
+            long length = GetFileLength(webClient.ResponseHeaders);
 
             if (length == 0)
             {
@@ -456,7 +470,11 @@ namespace UpdaterTool
         private string GetFileFromContentDisp(WebClient webClient, Uri uri)
         {
             var ContentDisposition = GetContentDispo(webClient.ResponseHeaders); // gets the filename wanted from the server
-            var file = ContentDisposition.Substring(ContentDisposition.IndexOf("=") + 1); // for namefile that contains =
+            if (string.IsNullOrEmpty(ContentDisposition))
+            {
+                return GetFileFromUri(uri); // a plain file path names the file itself
+            }
+            var file = ContentDisposition.Substring(ContentDisposition.IndexOf("=") + 1).Trim('"'); // for namefile that contains =, quoted or not
             file = Path.GetFileName(file); // <-- keeps only the file name part, without any directory
             file = Path.Combine(Utils.GetAppTempPath(), file); // <-- the full path must be specified to stream
             return file;
@@ -473,9 +491,10 @@ namespace UpdaterTool
         /// <summary>
         /// gets the file length from the server
         /// </summary>
-        static int GetFileLength(WebHeaderCollection col)
+        static long GetFileLength(WebHeaderCollection col)
         {
-            return Int32.Parse(col["Content-Length"]);
+            long length;
+            return long.TryParse(col["Content-Length"], out length) ? length : 0; // none, as in a chunked answer, is 0
         }
         /// <summary>
         /// Used to avoid encoding error in the server side due to + sign in updates 
@@ -484,7 +503,7 @@ namespace UpdaterTool
         /// <returns>fixed path</returns>
         private string FixUrlEncode(string path)
         {
-            int startIndex = path.IndexOf("?fl=") + 4;
+            int startIndex = path.Contains("?fl=") ? path.IndexOf("?fl=") + 4 : path.LastIndexOf('/') + 1; // the name after the query marker, or the last path segment
             string preRouterString = path.Substring(0, startIndex);
             string routerString = HttpUtility.UrlEncode(path.Substring(startIndex));
             return preRouterString + routerString;
@@ -747,7 +766,7 @@ namespace UpdaterTool
         /// <param name="file">the filename</param>
         /// <param name="length">the file length as reported by the server</param>
         /// <returns>true only if file is not an empty and length OK</returns>
-        private bool FileHasDownloadedProperlyFromSafePath(string file, int length)
+        private bool FileHasDownloadedProperlyFromSafePath(string file, long length)
         {
             if (string.IsNullOrEmpty(file))
             {

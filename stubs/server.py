@@ -7,7 +7,7 @@ Binds 127.0.0.1 only. Data files are re-read on every request.
 """
 import argparse, json, os
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
-from urllib.parse import urlsplit, parse_qs, unquote, unquote_plus
+from urllib.parse import urlsplit, parse_qs, unquote
 
 here = os.path.dirname(os.path.abspath(__file__))
 ap = argparse.ArgumentParser()
@@ -26,7 +26,7 @@ def load(name):
 def known(name):
     names = {load("version.json").get("filename")}
     for a in load("apps.json"):
-        names.add(a["filename"].split("fl=", 1)[-1])
+        names.add(a["filename"].split("fl=", 1)[-1].rsplit("/", 1)[-1])
         if a.get("alt_path"):
             names.add(a["alt_path"].rsplit("/", 1)[-1])
     return name in names
@@ -74,7 +74,7 @@ class H(BaseHTTPRequestHandler):
                     "alt_filelink": host + a["alt_path"] if a.get("alt_path") else "",
                     "modifiers": a.get("modifiers", "")} for a in load("apps.json")])
             if p == "/updater/fl":
-                return self.file(unquote_plus(q.get("fl", [""])[0]), True)
+                return self.file(q.get("fl", [""])[0], True)
             if p.startswith("/files/"):
                 return self.file(unquote(p[7:]), False)
             if p == "/updater/api/softwareCounter":

@@ -125,14 +125,20 @@ namespace UpdaterTool.Tests
         public static void Start()
         {
             if (_server != null && !_server.HasExited) return;
+            Reset();
+            _server = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --data \"{2}\"", Path.Combine(Root, "stubs", "server.py"), new Uri(Utils.ServerPath).Port, Data)) { UseShellExecute = false });
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
+            Gui.WaitFor(() => Utils.IsInternetConnectionAvailable() ? Data : null);
+        }
+
+        /// <summary>The stand-in's own data again, in place of what a test changed.</summary>
+        public static void Reset()
+        {
             Directory.CreateDirectory(Data);
             foreach (string file in Directory.GetFiles(Path.Combine(Root, "stubs", "data")))
             {
                 File.Copy(file, Path.Combine(Data, Path.GetFileName(file)), true);
             }
-            _server = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --data \"{2}\"", Path.Combine(Root, "stubs", "server.py"), new Uri(Utils.ServerPath).Port, Data)) { UseShellExecute = false });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
-            Gui.WaitFor(() => Utils.IsInternetConnectionAvailable() ? Data : null);
         }
 
         public static void Stop()
@@ -163,7 +169,7 @@ namespace UpdaterTool.Tests
             if (Directory.Exists(storageFolder)) Directory.Delete(storageFolder, true);
             Directory.Delete(Utils.GetAppTempPath(), true);
             File.Delete(OpenedLog);
-            File.Copy(Path.Combine(StandIn.Root, "stubs", "data", "version.json"), Path.Combine(StandIn.Data, "version.json"), true);
+            StandIn.Reset();
             Registry.LocalMachine.DeleteSubKeyTree(Utils.Win32RegistryString, false);
             Registry.LocalMachine.DeleteSubKeyTree(Utils.Win64RegistryString, false);
             Registry.LocalMachine.CreateSubKey(Utils.Win32RegistryString).Close();
@@ -234,6 +240,17 @@ namespace UpdaterTool.Tests
         protected static void WaitForBalloon(Updater main, string text)
         {
             Gui.WaitFor(() => Balloon(main) == text ? text : null);
+        }
+
+        /// <summary>
+        /// Checks for updates and views the progress, on the UI thread: the update's first report
+        /// waits for that thread, so the update is still running when this returns.
+        /// </summary>
+        protected static void CheckAndViewProgress(Updater main)
+        {
+            main.OnCheckUpdates(null, EventArgs.Empty);
+            Gui.WaitFor(() => UpdatesManager.IsAppBusy() ? "busy" : null);
+            main.OnViewProgress(null, EventArgs.Empty);
         }
 
         /// <summary>A first start, where the user starts the trial from the login form.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
@@ -62,6 +63,24 @@ namespace UpdaterTool.Tests
             Assert.Equal("1.0.0", Installed("DeltaView"));
         }
 
+        [Theory]
+        [InlineData("updater/fl?fl=Notepad++_8.6.0.exe", "", "8.6.0")] // a name that URL encoding changes
+        [InlineData("files/Notepad++_8.6.0.exe", "", "8.6.0")] // a plain file path, answered without Content-Disposition
+        [InlineData("updater/fl?fl=Notepad++_8.6.0.exe", "nofiles/Notepad++_8.6.0.exe", "8.6.0")] // an alternative link that fails
+        [InlineData("nofiles/Notepad++_8.6.0.exe", "", "8.5")] // a path the server does not serve
+        public void DownloadFromEachServerPathInstallsOrReportsTheFailure(string filename, string altPath, string installed)
+        {
+            Seed("Notepad++", "8.5");
+            File.WriteAllText(Path.Combine(StandIn.Data, "apps.json"), new JArray(new JObject(new JProperty("id", 5), new JProperty("name", "Notepad++"),
+                new JProperty("version", "8.6.0"), new JProperty("bits", "64"), new JProperty("filename", filename), new JProperty("alt_path", altPath), new JProperty("modifiers", "/S"))).ToString());
+            Updater main = StartTrial();
+
+            CheckForUpdates(main);
+
+            WaitForBalloon(main, installed == "8.5" ? string.Format(Resources.INSTALL_END_MSG_SOMEFAILED, 1) : Resources.INSTALL_END_MSG);
+            Assert.Equal(installed, Installed("Notepad++"));
+        }
+
         [Fact]
         public void CheckWithServerStoppedSaysThereIsNoConnection()
         {
@@ -82,10 +101,7 @@ namespace UpdaterTool.Tests
 
             Gui.Run(() =>
             {
-                main.OnCheckUpdates(null, EventArgs.Empty);
-                // The update's first report waits for this thread, so it is still running here.
-                Gui.WaitFor(() => UpdatesManager.IsAppBusy() ? "busy" : null);
-                main.OnViewProgress(null, EventArgs.Empty);
+                CheckAndViewProgress(main);
                 Assert.True(UpdatesManager.ViewProgressForm.Visible);
                 UpdatesManager.ViewProgressForm.BtnCancel.PerformClick();
             });
