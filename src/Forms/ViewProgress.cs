@@ -121,10 +121,13 @@ namespace UpdaterTool.Forms
                 return;
             }
 
-            // Every close is cancelled, so the same instance and its labels stay alive to be shown
-            // again.
-            this.Hide();
-            e.Cancel = true;
+            // A close by the user is cancelled, so the same instance and its labels stay alive to be
+            // shown again; the application's exit and Windows' shutdown go through.
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                this.Hide();
+                e.Cancel = true;
+            }
         }
 
         protected override void Dispose(bool disposing)

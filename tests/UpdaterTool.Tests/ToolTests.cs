@@ -39,6 +39,22 @@ namespace UpdaterTool.Tests
         }
 
         [Fact]
+        public void ExitEndsTheProgramWhileAnUpdateShowsItsProgress()
+        {
+            Seed("BetaPlayer", "3.0.0");
+            Updater main = StartTrial();
+
+            Gui.Run(() =>
+            {
+                CheckAndViewProgress(main);
+                main.OnExit(null, EventArgs.Empty);
+                Gui.Form<ConfirmationForm>().BtnYes.PerformClick();
+            });
+
+            Assert.Equal("exited", Gui.WaitFor(() => Gui.Exited ? "exited" : null));
+        }
+
+        [Fact]
         public void InstalledProgramsAreReadFromUninstallKeysAndMergedByName()
         {
             Seed("AlphaEdit", "1.0.0");
