@@ -55,8 +55,7 @@ namespace UpdaterTool
 
             
 
-            // A key that failed to open is null here and throws inside GetApplicationDetail; the
-            // catch returns whatever was gathered so far without merging duplicates.
+            // A key that is absent, as the per-user one often is, is null here and holds no entries.
             try
             {
                 if (SystemCheck.Is64BitOperatingSystem)
@@ -74,6 +73,12 @@ namespace UpdaterTool
             catch (Exception) //Unhandled NULLREFERENCEEXCEPTION, hacky way of doing this
             {
                 return list;
+            }
+            finally
+            {
+                regKeyLocalMachine?.Close();
+                regKeyCurrentUser?.Close();
+                regKeyLocalMachine64Bit?.Close();
             }
 
             return RemoveDuplicates(list);
@@ -109,6 +114,10 @@ namespace UpdaterTool
         /// </summary>
         private static void GetApplicationDetail(List<ApplicationDetail> list, Win32.RegistryKey key)
         {
+            if (key == null)
+            {
+                return;
+            }
             String[] name = key.GetSubKeyNames();
 
             foreach (String keyName in name)
