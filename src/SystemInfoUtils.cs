@@ -3,7 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Management;
 using System.Linq;
-using Utils = UpdaterTool.Utils;
 using Win32 = Microsoft.Win32;
 
 namespace UpdaterTool
@@ -70,7 +69,7 @@ namespace UpdaterTool
                     GetApplicationDetail(list, regKeyCurrentUser);
                 }
             }
-            catch (Exception) //Unhandled NULLREFERENCEEXCEPTION, hacky way of doing this
+            catch (Exception)
             {
                 return list;
             }
@@ -118,19 +117,17 @@ namespace UpdaterTool
             {
                 return;
             }
-            String[] name = key.GetSubKeyNames();
+            String[] subKeyNames = key.GetSubKeyNames();
 
-            foreach (String keyName in name)
+            foreach (String keyName in subKeyNames)
             {
-                Win32.RegistryKey tmp = key.OpenSubKey(keyName);
+                Win32.RegistryKey subKey = key.OpenSubKey(keyName);
                 ApplicationDetail appDetail = new ApplicationDetail();
-                appDetail.Name = tmp.GetValue("DisplayName") != null ? tmp.GetValue("DisplayName").ToString() : string.Empty;
-                appDetail.Version = tmp.GetValue("DisplayVersion") != null ? tmp.GetValue("DisplayVersion").ToString() : string.Empty;
-                appDetail.VersionMajor = tmp.GetValue("VersionMajor") != null ? tmp.GetValue("VersionMajor").ToString() : string.Empty;
-                appDetail.VersionMinor = tmp.GetValue("VersionMinor") != null ? tmp.GetValue("VersionMinor").ToString() : string.Empty;
-                tmp.Close(); // an open key keeps its old values cached: an installer's change would go unseen
-
-                bool result = appDetail.Name.Contains("Framework");
+                appDetail.Name = subKey.GetValue("DisplayName") != null ? subKey.GetValue("DisplayName").ToString() : string.Empty;
+                appDetail.Version = subKey.GetValue("DisplayVersion") != null ? subKey.GetValue("DisplayVersion").ToString() : string.Empty;
+                appDetail.VersionMajor = subKey.GetValue("VersionMajor") != null ? subKey.GetValue("VersionMajor").ToString() : string.Empty;
+                appDetail.VersionMinor = subKey.GetValue("VersionMinor") != null ? subKey.GetValue("VersionMinor").ToString() : string.Empty;
+                subKey.Close(); // an open key keeps its old values cached: an installer's change would go unseen
 
                 list.Add(appDetail);
             }
@@ -144,7 +141,7 @@ namespace UpdaterTool
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("Installed app version is: ").
-                Append(System.Windows.Forms.Application.ProductVersion.ToString()).AppendLine("; ");
+                Append(System.Windows.Forms.Application.ProductVersion).AppendLine("; ");
             sb.Append("User DateTime is: ").Append(DateTime.Now.ToString()).AppendLine("; ");
             sb.Append("Is 64bit OS: ").
                 Append(Convert.ToString(SystemCheck.Is64BitOperatingSystem)).AppendLine("; ");
