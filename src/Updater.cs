@@ -252,7 +252,7 @@ namespace UpdaterTool
                 // automatic check waits a full period instead of the short startup delay.
                 UpdaterTimer.SkipInitialDelay();
 
-                var x = UpdaterTimer.UpdaterTimerInstance;
+                var updaterTimer = UpdaterTimer.UpdaterTimerInstance;
             }
 
         }
@@ -374,8 +374,8 @@ namespace UpdaterTool
                 {
                     UpdaterTool.Utils.GetMainAppForm().IconTrayMenuEnable();
 
-                    var x = UpdaterTool.UpdaterTimer.UpdaterTimerInstance;
-                    var y = UpdaterTool.ExpirationTimer.ExpirationTimerInstance;
+                    var updaterTimer = UpdaterTool.UpdaterTimer.UpdaterTimerInstance;
+                    var expirationTimer = UpdaterTool.ExpirationTimer.ExpirationTimerInstance;
                 }
             }
             else

@@ -98,8 +98,8 @@ namespace UpdaterTool.Forms
         {
             Close();
             Utils.GetMainAppForm().IconTrayMenuEnable();
-            var x = UpdaterTimer.UpdaterTimerInstance;
-            var y = ExpirationTimer.ExpirationTimerInstance;
+            var updaterTimer = UpdaterTimer.UpdaterTimerInstance;
+            var expirationTimer = ExpirationTimer.ExpirationTimerInstance;
         }
 
         private void InitializeComponent()
