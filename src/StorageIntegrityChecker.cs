@@ -190,12 +190,12 @@ namespace UpdaterTool
             string elementIdentifier = "RememberedApplication";
             if (sequenceElement.Name == elementIdentifier)
             {
-                string identifyingNodeParam1 = "ApplicationName";
-                string identifyingNodeParam2 = "Bits";
+                string applicationNameAttribute = "ApplicationName";
+                string bitsAttribute = "Bits";
                 // An entry is matched on both ApplicationName and Bits, e.g.
                 // RememberedApplication[@ApplicationName='App'][@Bits='64'], so a 32-bit and a
                 // 64-bit copy of one application stay separate; an entry lacking either matches none.
-                string identifyingNodeXpath = String.Format(elementIdentifier + "[@" + identifyingNodeParam1 + "={0}][@" + identifyingNodeParam2 + "={1}]", XPathLiteral(Attrib(sequenceElement, identifyingNodeParam1)?.Value ?? string.Empty), XPathLiteral(Attrib(sequenceElement, identifyingNodeParam2)?.Value ?? string.Empty));
+                string identifyingNodeXpath = String.Format(elementIdentifier + "[@" + applicationNameAttribute + "={0}][@" + bitsAttribute + "={1}]", XPathLiteral(Attrib(sequenceElement, applicationNameAttribute)?.Value ?? string.Empty), XPathLiteral(Attrib(sequenceElement, bitsAttribute)?.Value ?? string.Empty));
                 // Entries not already present in the new storage are not created, so only
                 // applications the new store already lists receive old values.
                 var rememberedApplicationXmlElement = currentXmlElement.SelectSingleNode(identifyingNodeXpath) as XmlElement;//rebuild an xpath string in the healedXmlNode context and search for an existing element identified as one to copy
