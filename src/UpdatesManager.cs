@@ -250,8 +250,8 @@ namespace UpdaterTool
         /// <returns></returns>
         private int GetPercentCompleted(OperationType operationType, int i)
         {
-            var maxNumberOfOperationsInString = SelectedAppsList.Count * 2;
-            return Convert.ToInt32(((float)currentOperation / (float)(maxNumberOfOperationsInString)) * 100f);
+            var maxNumberOfOperations = SelectedAppsList.Count * 2;
+            return Convert.ToInt32(((float)currentOperation / maxNumberOfOperations) * 100f);
         }
         /// <summary>
         /// Downloads and saves file on specified path.
@@ -320,12 +320,9 @@ namespace UpdaterTool
             {
                 int read = 0;
                 byte[] buffer = new byte[32768];
-                int size = 0;
                 while ((read = strm.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     fileStream.Write(buffer, 0, read);
-
-                    size += buffer.Length;
                     if (!CancelTokenSource.IsCancellationRequested)
                     {
                         string reportDownloaded = string.Format(Properties.Resources.DOWNLOAD_COMPLETED, Math.Round(Utils.ConvertBytesToMegabytes(fileStream.Length), 1).ToString(), Math.Round(Utils.ConvertBytesToMegabytes(length), 1).ToString());
@@ -457,8 +454,8 @@ namespace UpdaterTool
         /// <returns></returns>
         private bool HasValidResponseHeaders(WebHeaderCollection webHeaderCollection)
         {
-            var ContentDisposition = GetContentDispo(webHeaderCollection);
-            return (GetFileLength(webHeaderCollection) == 0 && string.IsNullOrEmpty(ContentDisposition)) ? false : true;
+            var contentDisposition = GetContentDispo(webHeaderCollection);
+            return (GetFileLength(webHeaderCollection) == 0 && string.IsNullOrEmpty(contentDisposition)) ? false : true;
         }
 
         /// <summary>
@@ -469,12 +466,12 @@ namespace UpdaterTool
         /// <returns>the filename</returns>
         private string GetFileFromContentDisp(WebClient webClient, Uri uri)
         {
-            var ContentDisposition = GetContentDispo(webClient.ResponseHeaders); // gets the filename wanted from the server
-            if (string.IsNullOrEmpty(ContentDisposition))
+            var contentDisposition = GetContentDispo(webClient.ResponseHeaders); // gets the filename wanted from the server
+            if (string.IsNullOrEmpty(contentDisposition))
             {
                 return GetFileFromUri(uri); // a plain file path names the file itself
             }
-            var file = ContentDisposition.Substring(ContentDisposition.IndexOf("=") + 1).Trim('"'); // for namefile that contains =, quoted or not
+            var file = contentDisposition.Substring(contentDisposition.IndexOf("=") + 1).Trim('"'); // for namefile that contains =, quoted or not
             file = Path.GetFileName(file); // <-- keeps only the file name part, without any directory
             file = Path.Combine(Utils.GetAppTempPath(), file); // <-- the full path must be specified to stream
             return file;
@@ -528,7 +525,7 @@ namespace UpdaterTool
                         if (NotifyUserAdminPrivilegesRequired() == DialogResult.OK)
                         {
                             ClearOpenedAppForm(Properties.Resources.TRAYICON_MENU_VIEWPROGRESS);
-                            RestartAppAsAdminAndProceedWithpdates();
+                            RestartAppAsAdminAndProceedWithUpdates();
                             return 1; // redo updates manually
                         }
                         else // if user clicks cancel then dont install the updates
@@ -601,7 +598,7 @@ namespace UpdaterTool
         /// <summary>
         /// restarts this app as admin or tries to
         /// </summary>
-        private void RestartAppAsAdminAndProceedWithpdates()
+        private void RestartAppAsAdminAndProceedWithUpdates()
         {
             ProcessStartInfo psInfo = new ProcessStartInfo()
             {
@@ -936,9 +933,9 @@ namespace UpdaterTool
         private static void DoSilentUpdate(List<AvailableApplicationJSONResult> appsNeedingUpdate)
         {
             appsNeedingUpdate.Sort();
-            var Update = new UpdatesManager();
+            var manager = new UpdatesManager();
             // bypass the asking of updates and do the silent update immediately without the gui.
-            Update.PerformUpdate(appsNeedingUpdate);
+            manager.PerformUpdate(appsNeedingUpdate);
         }
 
         /// <summary>
@@ -1027,7 +1024,7 @@ namespace UpdaterTool
                 {
                     if (appsMatched.ContainsKey(matchedApp))
                     {
-                        ApplicationDetail app = new ApplicationDetail();
+                        ApplicationDetail app;
                         appsMatched.TryGetValue(matchedApp, out app);
                         if (app != null)
                         {
@@ -1056,8 +1053,8 @@ namespace UpdaterTool
                                 {
                                     if (useLogNotification)
                                     {
-                                        var malformedReport = string.Format(Properties.Resources.INSTALLATION_ALREADYLATESTPRESENT, matchedApp.name, matchedApp.bits);
-                                        new UpdaterTool.LoggerActivity(ActivityImportance.Information, malformedReport).WriteLog();
+                                        var alreadyLatestReport = string.Format(Properties.Resources.INSTALLATION_ALREADYLATESTPRESENT, matchedApp.name, matchedApp.bits);
+                                        new UpdaterTool.LoggerActivity(ActivityImportance.Information, alreadyLatestReport).WriteLog();
                                     }
                                 }
                             }
@@ -1104,7 +1101,7 @@ namespace UpdaterTool
 
         }
 
-        static Uri GetServerURI
+        static Uri SoftwareCounterURI
         {
             get
             {
@@ -1125,7 +1122,7 @@ namespace UpdaterTool
 
         public static void CallSoftwareCount()
         {
-            string webRequest = GetServerURI + "?";
+            string webRequest = SoftwareCounterURI + "?";
             AuthJSON aut = new AuthJSON();
             aut.username = Storage.GetStorageKey(Storage.ElementSelect.Username);
             aut.pk = HardwareID.GetID();
