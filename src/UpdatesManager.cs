@@ -977,12 +977,7 @@ namespace UpdaterTool
             
             foreach (var app in AvailableApplicationJSON.GetAvailableApps())
             {
-                ApplicationDetail match = installedApps.Find(i =>
-                {
-                    var appname = Utils.RemoveNumbers(i.Name);
-                    var appnameFiltered = Utils.RemoveNumbers(app.name);
-                    return (appname.ToLower().Contains(appnameFiltered.ToLower()));
-                });
+                ApplicationDetail match = installedApps.Find(i => IsInstalledAs(i, app.name));
                 if (match != null) // if there's a match put it on the list 
                 {
                     if (!Special64bitOSCaseDoesApply(app, AvailableApplicationsOnServer))
@@ -993,6 +988,17 @@ namespace UpdaterTool
                 }
             }
             return appMatched; // a dictionary with a key of type AvailableApp, containing the information obtained from the local installed apps
+        }
+
+        /// <summary>
+        /// An installed program is the server's one when its name, digits left out, holds the
+        /// server's name, case aside.
+        /// </summary>
+        internal static bool IsInstalledAs(ApplicationDetail i, string name)
+        {
+            var appname = Utils.RemoveNumbers(i.Name);
+            var appnameFiltered = Utils.RemoveNumbers(name);
+            return (appname.ToLower().Contains(appnameFiltered.ToLower()));
         }
 
         private static bool Special64bitOSCaseDoesApply(AvailableApplicationJSONResult app, List<AvailableApplicationJSONResult> listAvailable)

@@ -23,7 +23,7 @@ namespace UpdaterTool.Forms
             List<ApplicationDetail> installed = SystemInfoUtils.GetListOfInstalledApps();
             foreach (AppVersionInfo info in UpdatesManager.listAppVersionInfo.ToArray())
             {
-                ApplicationDetail now = installed.Find(i => Utils.RemoveNumbers(i.Name).ToLower().Contains(Utils.RemoveNumbers(info.Name).ToLower()));
+                ApplicationDetail now = installed.Find(i => UpdatesManager.IsInstalledAs(i, info.Name));
                 bool updated = now != null && now.Version != info.LocalVersion;
                 ListViewItem item = new ListViewItem(new[] { info.Name, info.LocalVersion, info.ServerVersion, updated ? Resources.UPDATERESULT_UPDATED : string.Empty });
                 if (updated)
